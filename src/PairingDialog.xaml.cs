@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 
-using OffHelperLib;
-
 namespace Off_Helper_Configuration
 {
     /// <summary>
