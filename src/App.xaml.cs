@@ -28,7 +28,8 @@ namespace Off_Helper_Configuration
             WebService.Url = ConfigurationManager.AppSettings["WebServiceUrl"];
             var args = e.Args.Select(a => a.Trim()).ToArray();
 
-            if (!args.Contains("ignoreinstance") && !TakeInstanceMutex())
+            // "ignoreinstance" still takes the mutex once the old instance lets go, but starts anyway.
+            if (!TakeInstanceMutex() && !args.Contains("ignoreinstance"))
             {
                 Shutdown();
                 return;
