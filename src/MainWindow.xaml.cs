@@ -375,7 +375,7 @@ namespace Off_Helper_Configuration
                 {
                     if (UACService.RunElevated(ApplicationSettings.GetApplicationExePath(), " /stopservice"))
                     {
-                        Application.Current.Shutdown();
+                        Exit();
                         return;
                     }
                 }
@@ -536,7 +536,7 @@ namespace Off_Helper_Configuration
             unlockUACButton.IsEnabled = false;
             if (UACService.RunElevated(ApplicationSettings.GetApplicationExePath(), ""))
             {
-                Application.Current.Shutdown();
+                Exit();
             }
             unlockUACButton.IsEnabled = true;
         }
@@ -606,7 +606,7 @@ namespace Off_Helper_Configuration
             {
                 if (UACService.RunElevated(ApplicationSettings.GetApplicationExePath(), " /restartservice"))
                 {
-                    Application.Current.Shutdown();
+                    Exit();
                 }
             }
             else
