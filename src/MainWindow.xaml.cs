@@ -136,7 +136,7 @@ namespace Off_Helper_Configuration
                 // no browse timer is created.
                 BonjourService.Instance.Browse("_hs-off._tcp", ApplicationSettings.GetMDNSResponderPath());
 
-                _browseTimer = new System.Timers.Timer(BrowseTimeout);
+                _browseTimer = new Timer(BrowseTimeout);
                 _browseTimer.Start();
                 _browseTimer.Elapsed += BrowseTimerElapsed;
             }
